@@ -227,7 +227,7 @@ namespace Aldedex
                 response msg = (response)reqD.Deserialize(xmlReader);
                 if (msg.status == "failed")
                 {
-                    webServices.g.WriteLog("ALDEDEX remote server reports error: " + msg.description[0], -108);
+                    webServices.g.WriteLog("ALDEDEX remote server reports error: " + msg.description[0].error, -108);
                     return false;
                 }
                 webServices.g.WriteLog("ALDEDEX successfully uploaded availability");
@@ -426,7 +426,7 @@ namespace Aldedex
                 xmlSer = new System.Xml.Serialization.XmlSerializer(typeof(response));
                 xmlReader = System.Xml.XmlReader.Create(new StringReader(xmlRes.OuterXml));
                 response errmsg = (response)xmlSer.Deserialize(xmlReader);
-                webServices.g.WriteLog("ALDEDEX remote server reports error: " + errmsg.description[0],-18);
+                webServices.g.WriteLog("ALDEDEX remote server reports error: " + errmsg.description[0].error,-18);
             }
             else
             {
@@ -472,7 +472,7 @@ namespace Aldedex
                 xmlSer = new System.Xml.Serialization.XmlSerializer(typeof(response));
                 xmlReader = System.Xml.XmlReader.Create(new StringReader(xmlRes.OuterXml));
                 response errmsg = (response)xmlSer.Deserialize(xmlReader);
-                webServices.g.WriteLog("ALDEDEX remote server reports error: " + errmsg.description[0],-18);
+                webServices.g.WriteLog("ALDEDEX remote server reports error: " + errmsg.description[0].error,-18);
             }
             else
             {
@@ -539,7 +539,7 @@ namespace Aldedex
                 msgT = new System.Xml.Serialization.XmlSerializer(typeof(response));
                 msgReader = System.Xml.XmlReader.Create(new StringReader(xmlDoc.OuterXml));
                 response msg = (response)msgT.Deserialize(msgReader);
-                webServices.g.WriteLog("ALDEDEX remote server reports error: " + msg.description[0],-20);
+                webServices.g.WriteLog("ALDEDEX remote server reports error: " + msg.description[0].error,-20);
             }
             else
             {
@@ -666,6 +666,7 @@ namespace Aldedex
                 w.WriteLine("action=cancel");
                 webServices.g.WriteLog("Cancelled booking " + ID + " ID = " + tp);
                 w.Close();
+                c.Close();
                 webServices.g.UploadFile(webServices.webService.folder + "\\booking-" +
                                     ID + ".txt");
 

@@ -271,38 +271,6 @@ namespace Put
             return policyErrors == SslPolicyErrors.None;
         }
 
-        /// <summary>
-        /// Writes one fixed-width record under a tmp- name and then renames it to
-        /// in-cm-put-&lt;id&gt;.txt, so a reader looking for in-* files never sees a partial write.
-        /// The id must parse as an Int32. File.Move throws if the target name already exists.
-        /// </summary>
-        public static void writeInfile(string Status, string Message)
-        {
-            string id = webServices.g.GetID(true);
-            System.IO.TextWriter infile;
-            infile = new System.IO.StreamWriter(webServices.g.filepath + "interface\\" + "tmp-in-cm-put-" + id + ".txt");
-            // The id is zero-padded to nine digits, so "42" becomes "000000042".
-            string datastring = Convert.ToInt32(id).ToString("000000000") + " " + DateTime.Now.ToString("dd/MM/yy  HH:mm:ss  ") + "cm-put    ";   // record 0.23
-            // The status is padded or cut to exactly 10 characters, so "OK" becomes "OK" followed
-            // by eight spaces.
-            datastring += (Status + "          ").Substring(0, 10);
-            // The message length is written as at least three digits. Messages longer than 999
-            // characters widen the field.
-            datastring += (Message.Length.ToString("000"));
-            datastring += "       ";
-            string prim = " ";
-            // One space plus 39 more gives the 40-character blank field, so PadRight adds nothing.
-            for (int i = 0; i < 39; i++) prim += " ";
-            prim = prim.PadRight(40, ' ');
-            datastring += prim;
-            // Messages are padded to 200 characters but never cut, so a longer message lengthens
-            // the record.
-            datastring += Message.PadRight(200, ' ');
-            infile.WriteLine(datastring);
-            infile.Close();
-            System.IO.File.Move(webServices.g.filepath + "interface\\" + "tmp-in-cm-put-" + id + ".txt", webServices.g.filepath + "interface\\" + "in-cm-put-" + id + ".txt");
-        }
-
         public class dateItem
         {
             public DateTime dt;

@@ -38,7 +38,7 @@ namespace STAAH
             getstatic = getstatic.Replace("PPPPPP", str[2]);
 
             // A null response is logged and no output file is created or overwritten.
-            System.Xml.XmlDocument xmlResponse = webServices.webService.request(getstatic, credentials[0], credentials[1], "https://secure.staah.net/common-cgi/satin/Roominfo.pl", "fetchroomtype");
+            System.Xml.XmlDocument xmlResponse = webServices.webService.request(getstatic, credentials[0], credentials[1], webServices.g.getConfigValue("getep"), "fetchroomtype");
             if (xmlResponse == null)
             {
                 webServices.g.WriteLog("STAAH Error retrieving channels", -17);

@@ -382,9 +382,9 @@ namespace webServices
                             // the channel.
                             OTA_NotifReportRQ(retID, filenumber, true);
                             DirectoryInfo directoryInfo = new DirectoryInfo(folder);
-                            // The booking just written is taken to be the last entry returned for
-                            // booking*.txt. Its MD5 is what gets compared and recorded.
-                            FileInfo[] f = directoryInfo.GetFiles("booking*.txt", SearchOption.TopDirectoryOnly);
+                            // The booking just written carries the number GetID returned above.
+                            // Its MD5 is what gets compared and recorded.
+                            FileInfo[] f = { new FileInfo(folder + "\\booking-" + filenumber + ".txt") };
                             string filemd5 = g.checkMD5(f[f.Length - 1].FullName);
 
                             List<string> strings = new List<string>();
