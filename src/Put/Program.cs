@@ -194,12 +194,12 @@ namespace Put
                         System.IO.FileInfo fileinfo = new System.IO.FileInfo(file);
 
                         DateTime dnow = DateTime.Now;
+                        availabilityfile = file;
                         // Age is taken from the file's creation time against local time. Anything
                         // older than 24 hours is deleted without being sent.
                         if (dnow.CompareTo(fileinfo.CreationTime.AddDays(1)) > 0) fileinfo.Delete();
                         else
                         {
-                            availabilityfile = file;
                             // Destination names are matched case-insensitively. An unrecognised
                             // name is logged with -1001.
                             if (destination.ToUpper() == "SITEMINDER")
