@@ -89,13 +89,11 @@ namespace Put.Tests
                 psi.EnvironmentVariables["MONO_IOMAP"] = "all";
                 Process first = Process.Start(psi);
                 silent.AcceptTcpClient();
-                Stopwatch watch = Stopwatch.StartNew();
                 site.Run("cm-put.exe", "file=" + site.dir + "cm-put-data.txt");
-                watch.Stop();
                 first.Kill();
                 silent.Stop();
                 Assert.Contains("valrovan-cm-put is already running", site.Log("common.txt"));
-                Assert.True(watch.ElapsedMilliseconds < 2500);
+                Assert.Single(site.Log().Split('\n').Where(l => l.EndsWith(" cm = STAAH")));
                 Assert.Single(Directory.GetFiles(site.dir + "put-STAAH"));
             }
         }

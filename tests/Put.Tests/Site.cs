@@ -20,7 +20,7 @@ namespace Put.Tests
         /// <summary>ini is cm.ini, with PORT standing for the stand-in's port; null writes none.</summary>
         public Site(string ini)
         {
-            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            string bin = Path.GetDirectoryName(typeof(Site).Assembly.Location);
             dir = Path.Combine(Path.GetTempPath(), "cmput-" + Guid.NewGuid().ToString("N")) + "/";
             Directory.CreateDirectory(dir + "stub");
             foreach (string f in new[] { "cm-put.exe", "cm-put.exe.config", "cm-get.exe", "Newtonsoft.Json.dll", "libw3btrv7.so" })
