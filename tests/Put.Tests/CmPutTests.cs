@@ -93,7 +93,7 @@ namespace Put.Tests
                 first.Kill();
                 silent.Stop();
                 Assert.Contains("valrovan-cm-put is already running", site.Log("common.txt"));
-                Assert.Single(site.Log().Split('\n').Where(l => l.EndsWith(" cm = STAAH")));
+                Assert.Single(site.Log().Split('\n'), l => l.EndsWith(" cm = STAAH"));
                 Assert.Single(Directory.GetFiles(site.dir + "put-STAAH"));
             }
         }
