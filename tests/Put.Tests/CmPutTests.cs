@@ -86,11 +86,13 @@ namespace Put.Tests
             {
                 ProcessStartInfo psi = new ProcessStartInfo("mono", site.dir + "cm-put.exe file=" + site.dir + "cm-put-data.txt");
                 psi.UseShellExecute = false;
+                psi.WorkingDirectory = site.dir;
                 psi.EnvironmentVariables["MONO_IOMAP"] = "all";
                 Process first = Process.Start(psi);
-                silent.AcceptTcpClient();
+                TcpClient held = silent.AcceptTcpClient();
                 site.Run("cm-put.exe", "file=" + site.dir + "cm-put-data.txt");
                 first.Kill();
+                held.Close();
                 silent.Stop();
                 Assert.Contains("valrovan-cm-put is already running", site.Log("common.txt"));
                 Assert.Single(site.Log().Split('\n'), l => l.EndsWith(" cm = STAAH"));
