@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Put
 {
     /// <summary>
@@ -13,7 +15,7 @@ namespace Put
         public void send(string availabilityfile)
         {
             webServices.webService.Source = "LEVART";
-            var rooms = Availability.read(availabilityfile);
+            List<KeyValuePair<string, Program.dateCollection>> rooms = Availability.read(availabilityfile);
             if (rooms == null) return;
             string[] cred = webServices.g.getCredentials();
             Availability.report(webServices.webService.request(Availability.HotelAvailNotifRQ(rooms), cred[0], cred[1], webServices.g.getConfigValue("putep"), "put", 0));

@@ -15,7 +15,7 @@ namespace ResOnLine
         public void send(string availabilityfile)
         {
             webServices.webService.Source = "RESONLINE";
-            var rooms = Put.Availability.read(availabilityfile);
+            List<KeyValuePair<string, Put.Program.dateCollection>> rooms = Put.Availability.read(availabilityfile);
             if (rooms == null) return;
             string[] cred = webServices.g.getCredentials();
             string xml = "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body>" +

@@ -36,7 +36,7 @@ namespace webServices
         /// UUUU, PPPP and HHHH are replaced in OTA_ReadRQ. The request asks only for reservations
         /// not yet delivered, so each one is returned until it is acknowledged.
         /// </summary>
-        private static string SiteminderOTA_ReadRQ = "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"> " +
+        internal static string SiteminderOTA_ReadRQ = "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"> " +
 "<soap:Header> " +
 "<wsse:Security soap:mustUnderstand=\"1\" xmlns:wsse=\"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd\"> " +
 "<wsse:UsernameToken> " +
