@@ -95,7 +95,8 @@ namespace webServices
             List<string> lines = new List<string>(File.ReadAllLines(ini));
             int section = -1;
             int header = -1;
-            for (int i = 0; i < lines.Count; i++)
+            int found = -1;
+            for (int i = 0; i < lines.Count && found < 0; i++)
             {
                 if (lines[i].Trim().StartsWith("["))
                 {
@@ -103,13 +104,10 @@ namespace webServices
                     if (section == currentCM) header = i;
                 }
                 else if (section == currentCM && lines[i].Trim().Split(new char[] { '=' }, 2)[0] == key)
-                {
-                    lines[i] = key + "=" + value;
-                    File.WriteAllLines(ini, lines.ToArray());
-                    return;
-                }
+                    found = i;
             }
-            lines.Insert(header + 1, key + "=" + value);
+            if (found < 0) lines.Insert(header + 1, key + "=" + value);
+            else lines[found] = key + "=" + value;
             File.WriteAllLines(ini, lines.ToArray());
         }
 
