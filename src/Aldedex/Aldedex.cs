@@ -57,12 +57,14 @@ namespace Aldedex
                         do
                         {
                             if (rooms[j].avail[k].Count == rooms[j].avail[k + 1].Count &&
+                                rooms[j].avail[k].MinStay == rooms[j].avail[k + 1].MinStay &&
                                 rooms[j].avail[k].FinishDate.AddDays(1) == rooms[j].avail[k + 1].StartDate)
                             {
                                 rooms[j].avail[k].FinishDate = rooms[j].avail[k + 1].FinishDate;
                                 for (int i = k + 1; i < rooms[j].Count - 1; i++)
                                 {
                                     rooms[j].avail[i].Count = rooms[j].avail[i + 1].Count;
+                                    rooms[j].avail[i].MinStay = rooms[j].avail[i + 1].MinStay;
                                     rooms[j].avail[i].StartDate = rooms[j].avail[i + 1].StartDate;
                                     rooms[j].avail[i].FinishDate = rooms[j].avail[i + 1].FinishDate;
                                 }
@@ -74,6 +76,7 @@ namespace Aldedex
                     }
 
                 }
+                bool sent = true;
                 for (int j = 0; j < roomCount; j++)
                 {
                     strXML = "<setrate> " +
@@ -108,6 +111,7 @@ namespace Aldedex
                     if (xmlRes == null)
                     {
                         webServices.g.WriteLog("ALDEDEX Error setting rates " + rooms[j].InvCode, -17);
+                        sent = false;
                         continue;
                     }
                     System.Xml.Serialization.XmlSerializer reqD = null;
@@ -118,11 +122,13 @@ namespace Aldedex
                     if (msg.status == "failed")
                     {
                         webServices.g.WriteLog("ALDEDEX remote server reports error: " + msg.description[0].error + " room " + rooms[j].InvCode, -19);
+                        sent = false;
+                        continue;
                     }
 
                     webServices.g.WriteLog("ALDEDEX successfully uploaded availability " + rooms[j].InvCode);
                 }
-                return true;
+                return sent;
             }
         }
         private class request
@@ -447,6 +453,7 @@ namespace Aldedex
 
                 }
                 s.Close();
+                oWrite.Close();
 
             }
             return;
@@ -485,6 +492,7 @@ namespace Aldedex
                 if (rooms.roomtype == null)
                 {
                     webServices.g.WriteLog("Error no Rooms found", -19);
+                    oWrite.Close();
                     return;
                 }
                 foreach (roomtypesRoomtype r in rooms.roomtype)
@@ -714,6 +722,8 @@ namespace Aldedex
             catch (System.Exception er)
             {
                 webServices.g.WriteLog("cm-get::ALDEDEX Error extracting total", -33);
+                w.Close();
+                c.Close();
                 return new ResvData("ERROR", "ERROR", "", "", "");
             }
             tmp = x.arrivaltime;
@@ -936,6 +946,7 @@ namespace Aldedex
                                 webServices.g.WriteLog("PUT::Bad input Date: " + split[1], -25);
                                 webServices.g.writeInfile("error", "PUT::Bad input Date:: "
                                                 + split[1]);
+                                s.Close();
                                 return 1;
                             }
                             break;
@@ -945,6 +956,7 @@ namespace Aldedex
                                 webServices.g.WriteLog("PUT::Bad input Date: " + split[1], -25);
                                 webServices.g.writeInfile("error", "PUT::Bad input Date:: "
                                                 + split[1]);
+                                s.Close();
                                 return 1;
                             }
 
@@ -956,6 +968,7 @@ namespace Aldedex
                                 webServices.g.WriteLog("PUT::Bad input Date: " + split[1], -25);
                                 webServices.g.writeInfile("error", "PUT::Bad input Date:: "
                                                 + split[1]);
+                                s.Close();
                                 return 1;
                             }
                             req.rooms[roomCount].avail[dateCount].FinishDate = req.rooms[roomCount].avail[dateCount].StartDate;
@@ -1045,6 +1058,7 @@ namespace Aldedex
                                 webServices.g.WriteLog("PUT::Bad input Date: " + split[1], -25);
                                 webServices.g.writeInfile("error", "PUT::Bad input Date:: "
                                                 + split[1]);
+                                s.Close();
                                 return 1;
                             }
                             break;
@@ -1054,6 +1068,7 @@ namespace Aldedex
                                 webServices.g.WriteLog("PUT::Bad input Date: " + split[1], -25);
                                 webServices.g.writeInfile("error", "PUT::Bad input Date:: "
                                                 + split[1]);
+                                s.Close();
                                 return 1;
                             }
 
@@ -1065,6 +1080,7 @@ namespace Aldedex
                                 webServices.g.WriteLog("PUT::Bad input Date: " + split[1], -25);
                                 webServices.g.writeInfile("error", "PUT::Bad input Date:: "
                                                 + split[1]);
+                                s.Close();
                                 return 1;
                             }
                             req.rooms[roomCount].avail[dateCount].FinishDate = req.rooms[roomCount].avail[dateCount].StartDate;

@@ -23,15 +23,18 @@ namespace BTR
         private short bStat = 0;
         private bool fileOpened = false;
         private string fullFilePath = string.Empty;
+        private static ushort nextThreadID = 99;
         public BTR(uint _datalen)
         {
             posBlock = new byte[128];
             keyBuffer = new byte[255];
             dataLen = _datalen;
+            memorySz = _datalen;
             // Every call passes this same client ID, so the engine treats all calls from this
-            // object as one client.
+            // object as one client. Each object has its own thread ID, so a reset releases only
+            // the files this object opened.
             clientid.applicationID = "MJ";
-            clientid.threadID = 99;
+            clientid.threadID = nextThreadID++;
         }
         /// <summary>
         /// This method is not an override of Object.Finalize, so the garbage collector never calls
@@ -48,23 +51,23 @@ namespace BTR
             if (dataBuffer != IntPtr.Zero)
             {
                 Marshal.FreeHGlobal(dataBuffer);
+                dataBuffer = IntPtr.Zero;
             }
         }
         private void showExceptionMsg(string msg, string caption, MessageBoxIcon icon)
         {
         }
         /// <summary>
-        /// Allocates only when no buffer exists yet. memorySz records the size allocated.
-        /// Out-of-memory returns false.
+        /// Allocates only when no buffer exists yet, memorySz bytes: the size given to the
+        /// constructor. Out-of-memory returns false.
         /// </summary>
         private bool alloc()
         {
             if (dataBuffer == IntPtr.Zero)
             {
-                memorySz = dataLen;
                 try
                 {
-                    dataBuffer = Marshal.AllocHGlobal((int)dataLen);
+                    dataBuffer = Marshal.AllocHGlobal((int)memorySz);
                 }
                 catch (OutOfMemoryException memException)
                 {
@@ -186,12 +189,9 @@ namespace BTR
             for (int i = 0; i < keyBuffer.Length; i++) keyBuffer[i] = 0;
             if (fn != string.Empty && fn.Length > 0)
             {
-                if (!fn.Equals(fullFilePath))
+                for (int i = 0; i < fn.Length; i++)
                 {
-                    for (int i = 0; i < fn.Length; i++)
-                    {
-                        keyBuffer[i] = (byte)fn[i];
-                    }
+                    keyBuffer[i] = (byte)fn[i];
                 }
                 keyLen = (byte)fn.Length;
                 keyNum = '\0';
@@ -239,10 +239,12 @@ namespace BTR
             catch (Exception errX)
             {
                 showExceptionMsg(errX.Message, "BTRCALL Exception", MessageBoxIcon.Error);
+                return false;
             }
             if (bStat != 0)
             {
                 showExceptionMsg("B_CLOSE - Btrieve code: " + bStat, "BTRCALL Error", MessageBoxIcon.Error);
+                return false;
             }
             return true;
         }
@@ -275,7 +277,7 @@ namespace BTR
             if (fn == string.Empty || fn.Length == 0)
                 return false;
             dataLen = (uint)Marshal.SizeOf(System.Type.GetType("BTR.BTR_VERSION"));
-            keyBuffer.Initialize();
+            for (int i = 0; i < keyBuffer.Length; i++) keyBuffer[i] = 0;
             for (int i = 0; i < fn.Length; i++)
             {
                 keyBuffer[i] = (byte)fn[i];
@@ -322,14 +324,14 @@ namespace BTR
             return false;
         }
         /// <summary>
-        /// dataLen goes in as the 2048-byte capacity and comes back as the actual record length,
+        /// dataLen goes in as the data buffer's size and comes back as the actual record length,
         /// which is then the number of bytes read.
         /// </summary>
         public bool GetBTRFirstRec(ref string outBuffer)
         {
             bStat = 0;
             if (!fileOpened) return false;
-            dataLen = 2048;
+            dataLen = memorySz;
             keyLen = 255;
             keyNum = '\0';
             try
@@ -358,7 +360,7 @@ namespace BTR
             bStat = 0;
             if (!fileOpened)
                 return -1;
-            dataLen = 2048;
+            dataLen = memorySz;
             keyLen = 255;
             keyNum = '\0';
             try
@@ -388,6 +390,11 @@ namespace BTR
             {
                 return false;
             }
+            // A record longer than the data buffer would be written past its end.
+            if (data.Length > memorySz)
+            {
+                return false;
+            }
             dataLen = 0;
             keyLen = 0;
             keyNum = '\0';
@@ -407,6 +414,7 @@ namespace BTR
             catch (Exception errX)
             {
                 showExceptionMsg(errX.Message, "BTRCALL Exception", MessageBoxIcon.Error);
+                bStat = -2;
             }
             // End and abort carry no data or key, so both lengths are zero.
             dataLen = 0;

@@ -40,10 +40,16 @@ namespace Put.Tests
         {
             using (Site site = new Site(Record))
             {
-                File.WriteAllText(site.dir + "rates.txt", "RoomTypeID=101,RateCount=2\nFromDate=2026-12-20,ToDate=2026-12-21,Rate=120,MinStay=2\nDate=2026-12-22,Rate=130\nRoomTypeID=102\nDate=2026-12-20,Rate=150,MinStay=3\n");
+                File.WriteAllText(site.dir + "rates.txt", "RoomTypeID=101,RateCount=3\nFromDate=2026-12-20,ToDate=2026-12-21,Rate=120,MinStay=2\nDate=2026-12-22,Rate=120,MinStay=3\nDate=2026-12-23,Rate=130\nRoomTypeID=102\nDate=2026-12-20,Rate=150,MinStay=3\n");
                 site.Run("cm-get.exe", "rates=" + site.dir + "rates.txt");
-                Assert.Equal(new[] { "120", "120", "130", "150" }, new[] { "101 2026-12-20", "101 2026-12-21", "101 2026-12-22", "102 2026-12-20" }.Select(k => site.Held("ALDEDEX", k.Split(' ')[0], k.Split(' ')[1], "rate")).ToArray());
-                Assert.Equal(new[] { "2", "2", "1", "3" }, new[] { "101 2026-12-20", "101 2026-12-21", "101 2026-12-22", "102 2026-12-20" }.Select(k => site.Held("ALDEDEX", k.Split(' ')[0], k.Split(' ')[1], "minstay")).ToArray());
+                string[] days = { "101 2026-12-20", "101 2026-12-21", "101 2026-12-22", "101 2026-12-23", "102 2026-12-20" };
+                Assert.Equal(new[] { "120", "120", "120", "130", "150" }, days.Select(k => site.Held("ALDEDEX", k.Split(' ')[0], k.Split(' ')[1], "rate")).ToArray());
+                Assert.Equal(new[] { "2", "2", "3", "1", "3" }, days.Select(k => site.Held("ALDEDEX", k.Split(' ')[0], k.Split(' ')[1], "minstay")).ToArray());
+
+                File.WriteAllText(site.dir + "rates.txt", "RoomTypeID=999\nDate=2026-12-20,Rate=100\n");
+                site.Run("cm-get.exe", "rates=" + site.dir + "rates.txt");
+                Assert.DoesNotContain("successfully uploaded availability 999", site.Log("cm-get.txt"));
+                Assert.Single(site.Files("interface", "in-cm-put-*.txt"), f => f.Contains("error sending availability"));
             }
         }
 

@@ -41,6 +41,8 @@ namespace Put.Tests
             {
                 Directory.CreateDirectory(site.dir + "data");
                 File.Copy(site.dir + "stub/FOFIL080.dat", site.dir + "data/FOFIL080.dat");
+                // A record longer than the 1024-byte data buffer is cut to it, not written past it.
+                File.AppendAllText(site.dir + "data/FOFIL080.dat", new string('L', 30) + "7777".PadRight(30) + new string('x', 3900) + "\n");
                 site.Run("cm-get.exe", "bookings");
                 string[] files = site.Files("output", "booking-*.txt");
                 Assert.Equal(2, files.Length);
