@@ -31,14 +31,14 @@ namespace STAAH
             str[1] = credentials[0];
             str[2] = credentials[1];
 
-            // Fills the placeholders in the template field. The field itself is overwritten with
-            // the filled text.
-            getstatic = getstatic.Replace("HHHHHH", str[0]);
-            getstatic = getstatic.Replace("UUUUUU", str[1]);
-            getstatic = getstatic.Replace("PPPPPP", str[2]);
+            // Fills the placeholders in a copy of the template field, so the field keeps them for
+            // the next call.
+            string fetch = getstatic.Replace("HHHHHH", str[0]);
+            fetch = fetch.Replace("UUUUUU", str[1]);
+            fetch = fetch.Replace("PPPPPP", str[2]);
 
             // A null response is logged and no output file is created or overwritten.
-            System.Xml.XmlDocument xmlResponse = webServices.webService.request(getstatic, credentials[0], credentials[1], webServices.g.getConfigValue("getep"), "fetchroomtype");
+            System.Xml.XmlDocument xmlResponse = webServices.webService.request(fetch, credentials[0], credentials[1], webServices.g.getConfigValue("getep"), "fetchroomtype");
             if (xmlResponse == null)
             {
                 webServices.g.WriteLog("STAAH Error retrieving channels", -17);
@@ -198,13 +198,13 @@ namespace STAAH
                 webResponse = (HttpWebResponse)e.Response;
                 if (webResponse == null)
                 {
-                    webServices.g.WriteLog("STAAH put error: " + e.Message);
+                    webServices.g.WriteLog("STAAH put error: " + e.Message, -18);
                     return 1;
                 }
             }
             catch (System.Exception e)
             {
-                webServices.g.WriteLog("STAAH put error: " + e.Message);
+                webServices.g.WriteLog("STAAH put error: " + e.Message, -18);
                 return 1;
             }
             Stream responseStream = webResponse.GetResponseStream();
@@ -216,7 +216,8 @@ namespace STAAH
             // returning 1.
             if (error)
             {
-                webServices.g.WriteLog("STAAH Server error:" + r);
+                webServices.g.WriteLog("STAAH Server error:" + r, -18);
+                responseStream.Close();
                 return 1;
             }
             try
@@ -225,7 +226,8 @@ namespace STAAH
             }
             catch (Exception e)
             {
-                webServices.g.WriteLog("Error parsing web response " + e.Message);
+                webServices.g.WriteLog("Error parsing web response " + e.Message, -18);
+                responseStream.Close();
                 return 1;
             }
             // Timestamp format yyMMdd-HHmmss-fffff, for example tx250102-134501-12345-put.xml.
@@ -252,7 +254,7 @@ namespace STAAH
                 string timeStamp = node.Attributes["TimeStamp"].Value;
                 string eType = node.Attributes["ErrorCode"].Value;
                 string eStatus = node.Attributes["ErrorMessage"].Value;
-                webServices.g.WriteLog("Error sending availability");
+                webServices.g.WriteLog("Error sending availability", -18);
                 webServices.g.WriteLog("Error (" + eType + ") " + eStatus);
                 webServices.g.writeInfile("error", "error sending " + eStatus);
 
@@ -263,8 +265,8 @@ namespace STAAH
             }
             responseStream.Close();
             // Returns 0 whenever a parsable response came back, even if it was OTA_ErrorRS, which
-            // is only logged. A return of 1 means the file, the connection or the response parsing
-            // failed.
+            // is logged as an error so the file stays queued. A return of 1 means the file, the
+            // connection or the response parsing failed.
             return 0;
         }
 

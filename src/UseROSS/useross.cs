@@ -588,6 +588,8 @@ namespace UseROSS
             catch (Exception)
             {
                 g.WriteLog("cm-get::USEROSS Error extracting total", -33, false);
+                tw.Close();
+                s1.Close();
                 return "ERROR";
             }
 
@@ -1278,6 +1280,7 @@ namespace UseROSS
                             {
                                 g.WriteLog("PUT::Bad input Date: " + txt[1], -25, false);
 								g.writeInfile("error", "PUT::Bad input Date:: " + txt[1]);
+                                sr.Close();
                                 return 1;
                             }
                             break;
@@ -1287,6 +1290,7 @@ namespace UseROSS
                             {
                                 g.WriteLog("PUT::Bad input Date: " + txt[1], -25, false);
 								g.writeInfile("error", "PUT::Bad input Date:: " + txt[1]);
+                                sr.Close();
 								return 1;
 							}
                             break;
@@ -1296,6 +1300,7 @@ namespace UseROSS
                             {
                                 g.WriteLog("PUT::Bad input Date: " + txt[1], -25, false);
     							g.writeInfile("error", "PUT::Bad input Date:: " + txt[1]);
+                                sr.Close();
                                 return 1;
                             }
                             // A single Date is a one-day record.

@@ -365,6 +365,9 @@ namespace webServices
                 {
 
                     string filenumber = g.GetID(false);
+                    // The booking files name the file of this response, not of the
+                    // acknowledgements sent in between.
+                    xmlMainFile = xmlFile;
 
                     XmlNodeList resl = xmldoc.GetElementsByTagName("HotelReservation");
                     for (int i = 0; i < resl.Count; i++)
@@ -430,8 +433,9 @@ namespace webServices
 
 
 
-                            // Checks Exists on the same FileInfo that the duplicate branch
-                            // deletes, before uploading.
+                            // Refreshes the FileInfo that the duplicate branch may have deleted,
+                            // so Exists is current before uploading.
+                            f[f.Length - 1].Refresh();
                             if (f[f.Length - 1].Exists)
                                 g.UploadFile(f[f.Length - 1].FullName);
                         }
@@ -523,7 +527,7 @@ namespace webServices
             }
 
             IWebProxy proxyvalue = req.Proxy;
-            if (proxyvalue != null)
+            if (proxyvalue != null && !proxyvalue.IsBypassed(req.RequestUri))
             {
                 string u0 = proxyvalue.GetProxy(req.RequestUri).ToString();
                 req.UseDefaultCredentials = true;
@@ -624,7 +628,7 @@ namespace webServices
             // XmlDocument only knows the five predefined XML entities, so these HTML named
             // entities are rewritten as numeric character references first; without this, LoadXml
             // throws on accented guest names.
-            responseString = myStreamReader.ReadToEnd().Replace("&acirc;", "&#226;").Replace("&eacute;", "&#233;").Replace("&atilde;", "&#227;").Replace("&ordm;", "&#186;;");
+            responseString = myStreamReader.ReadToEnd().Replace("&acirc;", "&#226;").Replace("&eacute;", "&#233;").Replace("&atilde;", "&#227;").Replace("&ordm;", "&#186;");
             XmlDocument mydoc = new XmlDocument();
             try
             {
@@ -831,7 +835,8 @@ namespace webServices
                 o = new StreamWriter(webServices.webService.folder + "\\booking-" + filenumber + ".txt");
                 o.WriteLine("action=new");
                 g.WriteLog("New booking " + filenumber + " ID = " + uniqueID);
-                retID = uniqueID;
+                if (retID == "")
+                    retID = uniqueID;
             }
 
             // When no Type 16 ID was present, the acknowledgement falls back to the reference ID.
@@ -844,7 +849,7 @@ namespace webServices
             o.WriteLine("file create time=" + DateTime.Now.ToString("HH:mm:ss"));
 
             o.WriteLine("cm-get version=" + mainVersion);
-            o.WriteLine("tx file name=" + webServices.webService.xmlFile);
+            o.WriteLine("tx file name=" + webServices.webService.xmlMainFile);
 
             XmlNode n0 = null;
             string bookingSource = webServices.webService.Source;
@@ -1284,7 +1289,7 @@ namespace webServices
                         // Takes the four characters after the last "ETA:" in the first comment, so
                         // "ETA:1430" gives 1430. A shorter tail throws and is ignored.
                         int pos = comments.LastIndexOf("ETA:");
-                        if (pos > 0)
+                        if (pos >= 0)
                         {
                             pos += 4;
                             try

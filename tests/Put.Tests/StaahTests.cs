@@ -50,6 +50,7 @@ namespace Put.Tests
                 Assert.Contains("cm-put    error     ", report);
                 Assert.Contains("error sending Invalid username or password", report);
                 Assert.Null(site.Held("STAAH", "101", "2026-12-20"));
+                Assert.Single(site.Files("put-STAAH"));
             }
         }
 

@@ -17,6 +17,7 @@ namespace Put.Tests
                 Assert.Equal(new[] { "3", "3", "3", "2" }, new[] { "20", "21", "22", "23" }.Select(d => site.Held("USEROSS", "101", "2026-12-" + d)).ToArray());
                 Assert.Equal("5", site.Held("USEROSS", "102", "2026-12-25"));
                 Assert.Contains("Availability successfully updated", site.Log());
+                Assert.DoesNotContain("proxy used", site.Log());
                 Assert.Contains("cm-put    report    ", site.Files("interface", "in-cm-put-*.txt").Single());
                 Assert.Empty(site.Files("put-USEROSS"));
             }
