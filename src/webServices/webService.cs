@@ -835,8 +835,6 @@ namespace webServices
                 o = new StreamWriter(webServices.webService.folder + "\\booking-" + filenumber + ".txt");
                 o.WriteLine("action=new");
                 g.WriteLog("New booking " + filenumber + " ID = " + uniqueID);
-                if (retID == "")
-                    retID = uniqueID;
             }
 
             // When no Type 16 ID was present, the acknowledgement falls back to the reference ID.
