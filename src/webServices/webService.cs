@@ -186,11 +186,11 @@ namespace webServices
             if (g.filepath == null)
                 g.filepath = g.getExecutablePath();
 
-            FileInfo fileInfo0 = new FileInfo(g.filepath + @"\output");
+            FileInfo outputFile = new FileInfo(g.filepath + @"\output");
             // FileInfo.Exists is true only for a file. A plain file named output is renamed out of
             // the way so the output directory can be created.
-            if (fileInfo0.Exists)
-                if (fileInfo0.Attributes != FileAttributes.Directory)
+            if (outputFile.Exists)
+                if (outputFile.Attributes != FileAttributes.Directory)
                     File.Move(g.filepath + @"\output", g.filepath + @"\outputOld");
 
 
@@ -257,7 +257,7 @@ namespace webServices
         
 
         /// <summary>
-        /// Must run before OTA_ResRetrieveRS with DoRepy set. It stores the credentials, URL and
+        /// Must run before OTA_ResRetrieveRS with DoReply set. It stores the credentials, URL and
         /// acknowledgement template in static fields that OTA_NotifReportRQ reads later.
         /// </summary>
         public static XmlDocument OTA_ReadRQ(string HotelCode, string username, string password, string URL)
@@ -329,11 +329,11 @@ namespace webServices
             }
         }
         /// <summary>
-        /// With DoRepy false, booking files and the notice are still written, but nothing is
+        /// With DoReply false, booking files and the notice are still written, but nothing is
         /// acknowledged, de-duplicated or uploaded. Returns false when the response holds Error or
         /// SOAP-ENV:Fault elements.
         /// </summary>
-        public static bool OTA_ResRetrieveRS(XmlDocument xmldoc, bool DoRepy)
+        public static bool OTA_ResRetrieveRS(XmlDocument xmldoc, bool DoReply)
         {
 
             XmlNamespaceManager nsmgr = new XmlNamespaceManager(xmldoc.NameTable);
@@ -373,22 +373,21 @@ namespace webServices
                     for (int i = 0; i < resl.Count; i++)
                     {
                         string retID;
-                        string uniqueId = outputReservation((XmlNode)resl[i], nsmgr, out retID);
+                        string uniqueId = outputReservation(resl[i], nsmgr, out retID);
                         
                         // This is read after outputReservation has taken its own number through
                         // GetNextID, and is sent as the PMS number in the acknowledgement.
                         filenumber = g.GetID(false);
-                        if (DoRepy)
+                        if (DoReply)
                         {
                             // The acknowledgement is sent before the duplicate check, so a booking
                             // whose file is later deleted as a duplicate is still reported back to
                             // the channel.
                             OTA_NotifReportRQ(retID, filenumber, true);
-                            DirectoryInfo directoryInfo = new DirectoryInfo(folder);
                             // The booking just written carries the number GetID returned above.
                             // Its MD5 is what gets compared and recorded.
-                            FileInfo[] f = { new FileInfo(folder + "\\booking-" + filenumber + ".txt") };
-                            string filemd5 = g.checkMD5(f[f.Length - 1].FullName);
+                            FileInfo booking = new FileInfo(folder + "\\booking-" + filenumber + ".txt");
+                            string filemd5 = g.checkMD5(booking.FullName);
 
                             List<string> strings = new List<string>();
                             if (File.Exists(g.filepath + "cm-get-hashes.dat"))
@@ -400,12 +399,12 @@ namespace webServices
                                 }
                                 sr.Close();
 
-                                for (int i0 = 0; i0 < strings.Count; i0++)
+                                for (int j = 0; j < strings.Count; j++)
                                 {
-                                    string h = strings[i0];
+                                    string h = strings[j];
                                     if (filemd5 == h)
                                     {
-                                        f[f.Length - 1].Delete();
+                                        booking.Delete();
                                         g.WriteLog("Duplicate record found");
                                     }
                                 }
@@ -417,12 +416,9 @@ namespace webServices
                             }
 
                             StreamWriter sw = new StreamWriter(g.filepath + "cm-get-hashes.dat");
-                            int k = 0;
-                            if (k > 30)
-                                k = 1;
-                            for (int i0 = k; i0 < strings.Count; i0++)
+                            for (int j = 0; j < strings.Count; j++)
                             {
-                                string h = strings[i0];
+                                string h = strings[j];
                                 if (!(h.Equals(filemd5)))
                                 {
                                     sw.WriteLine(h);
@@ -435,9 +431,9 @@ namespace webServices
 
                             // Refreshes the FileInfo that the duplicate branch may have deleted,
                             // so Exists is current before uploading.
-                            f[f.Length - 1].Refresh();
-                            if (f[f.Length - 1].Exists)
-                                g.UploadFile(f[f.Length - 1].FullName);
+                            booking.Refresh();
+                            if (booking.Exists)
+                                g.UploadFile(booking.FullName);
                         }
                     }
 
@@ -529,13 +525,13 @@ namespace webServices
             IWebProxy proxyvalue = req.Proxy;
             if (proxyvalue != null && !proxyvalue.IsBypassed(req.RequestUri))
             {
-                string u0 = proxyvalue.GetProxy(req.RequestUri).ToString();
+                string proxyUrl = proxyvalue.GetProxy(req.RequestUri).ToString();
                 req.UseDefaultCredentials = true;
                 try
                 {
-                    req.Proxy = new WebProxy(u0, false);
+                    req.Proxy = new WebProxy(proxyUrl, false);
                     req.Proxy.Credentials = CredentialCache.DefaultCredentials;
-                    g.WriteLog("proxy used " + u0);
+                    g.WriteLog("proxy used " + proxyUrl);
                 }
                 catch
                 {
@@ -593,8 +589,7 @@ namespace webServices
                 return Error(e1.Message);
             }
 
-            byte[] buf = new byte[strXML.Length];
-            buf = Encoding.UTF8.GetBytes(strXML);
+            byte[] buf = Encoding.UTF8.GetBytes(strXML);
             reqFile.Write(buf, 0, buf.Length);
             reqFile.Close();
 
@@ -624,11 +619,10 @@ namespace webServices
             Stream ResponseStream = myResp.GetResponseStream();
             g.WriteLog("getting response",1,false);
             StreamReader myStreamReader = new StreamReader(ResponseStream, Encoding.GetEncoding("utf-8"));
-            string responseString = "";
             // XmlDocument only knows the five predefined XML entities, so these HTML named
             // entities are rewritten as numeric character references first; without this, LoadXml
             // throws on accented guest names.
-            responseString = myStreamReader.ReadToEnd().Replace("&acirc;", "&#226;").Replace("&eacute;", "&#233;").Replace("&atilde;", "&#227;").Replace("&ordm;", "&#186;");
+            string responseString = myStreamReader.ReadToEnd().Replace("&acirc;", "&#226;").Replace("&eacute;", "&#233;").Replace("&atilde;", "&#227;").Replace("&ordm;", "&#186;");
             XmlDocument mydoc = new XmlDocument();
             try
             {
@@ -695,7 +689,7 @@ namespace webServices
 
             // Multiplier applied to totals and rates. Every assignment shown sets it to 1, so
             // amounts are written as received.
-            double onePointOne = 1;
+            double multiplier = 1;
 
             
 
@@ -891,21 +885,21 @@ namespace webServices
                                 if (x.SelectSingleNode(@"ota:ResGlobalInfo/ota:Total", nsmgr).Attributes["AmountAfterTax"] != null)
                                 {
                                     ta = double.Parse(x.SelectSingleNode(@"ota:ResGlobalInfo/ota:Total", nsmgr).Attributes["AmountAfterTax"].Value);
-                                    onePointOne = 1.0;
+                                    multiplier = 1.0;
                                 }
                             }
                         if (x.SelectSingleNode(@"ota:ResGlobalInfo/ota:Total", nsmgr) != null)
                             if (x.SelectSingleNode(@"ota:ResGlobalInfo/ota:Total", nsmgr).Attributes["AmountAfterTax"] != null)
                             {
-                                o.WriteLine("total=" + (onePointOne * double.Parse(x.SelectSingleNode(@"ota:ResGlobalInfo/ota:Total", nsmgr).Attributes["AmountAfterTax"].Value)).ToString("0.00"));
-                                double dta = double.Parse(x.SelectSingleNode(@"ota:ResGlobalInfo/ota:Total", nsmgr).Attributes["AmountAfterTax"].Value);
+                                o.WriteLine("total=" + (multiplier * double.Parse(x.SelectSingleNode(@"ota:ResGlobalInfo/ota:Total", nsmgr).Attributes["AmountAfterTax"].Value)).ToString("0.00"));
+                                double afterTax = double.Parse(x.SelectSingleNode(@"ota:ResGlobalInfo/ota:Total", nsmgr).Attributes["AmountAfterTax"].Value);
                                 if (x.SelectSingleNode(@"ota:ResGlobalInfo/ota:Total", nsmgr).Attributes["AmountBeforeTax"] != null)
                                 {
-                                    double btaf = double.Parse(x.SelectSingleNode(@"ota:ResGlobalInfo/ota:Total", nsmgr).Attributes["AmountBeforeTax"].Value);
+                                    double beforeTax = double.Parse(x.SelectSingleNode(@"ota:ResGlobalInfo/ota:Total", nsmgr).Attributes["AmountBeforeTax"].Value);
                                     // The ratio separates a tax-exclusive total from a
                                     // tax-inclusive one. For example, 100/100 gives 1.00 and sets
                                     // DoubleTax, while 110/100 gives 1.10 and leaves it false.
-                                    if ((dta / btaf) < 1.01)
+                                    if ((afterTax / beforeTax) < 1.01)
                                         DoubleTax = true;
                                 }
                             }
@@ -913,11 +907,10 @@ namespace webServices
                             {            
                                 // When only a before-tax total exists, it is scaled by 1.1, so 200
                                 // becomes 220.00.
-                                float ata = float.Parse(x.SelectSingleNode(@"ota:ResGlobalInfo/ota:Total", nsmgr).Attributes["AmountBeforeTax"].Value);
-                                ata *= 1.1F;
+                                float total = float.Parse(x.SelectSingleNode(@"ota:ResGlobalInfo/ota:Total", nsmgr).Attributes["AmountBeforeTax"].Value);
+                                total *= 1.1F;
                                 
-                                string sata = (onePointOne * ata).ToString("0.00");
-                                o.WriteLine("total=" + sata);
+                                o.WriteLine("total=" + (multiplier * total).ToString("0.00"));
                             }
                             else
                             {
@@ -1085,7 +1078,7 @@ namespace webServices
                     if (n0 != null)
                     {
                         if (n0.Attributes["AmountAfterTax"] != null)
-                            o.WriteLine("total=" + (onePointOne * double.Parse(n0.Attributes["AmountAfterTax"].Value)).ToString("0.00"));
+                            o.WriteLine("total=" + (multiplier * double.Parse(n0.Attributes["AmountAfterTax"].Value)).ToString("0.00"));
                         else
                             if (n0.Attributes["AmountBeforeTax"] != null)
                             {
@@ -1094,15 +1087,15 @@ namespace webServices
                             }
                     }
 
-                    XmlNodeList roomss = x.SelectNodes(@"ota:RoomStays/ota:RoomStay", nsmgr);
+                    XmlNodeList roomStays = x.SelectNodes(@"ota:RoomStays/ota:RoomStay", nsmgr);
 
                     
-                    foreach (XmlNode xroomss in roomss)
+                    foreach (XmlNode roomStay in roomStays)
                     {
                         // Each RoomStay opens its own [room type] section. TimeSpan Start and End
                         // are required.
                         o.WriteLine("[room type]");
-                        n0 = xroomss.SelectSingleNode(@"ota:TimeSpan", nsmgr);
+                        n0 = roomStay.SelectSingleNode(@"ota:TimeSpan", nsmgr);
 
                         dt = DateTime.Parse(n0.Attributes["Start"].Value);
                         o.WriteLine("arrive=" + dt.ToString("yyyy-MM-dd"));
@@ -1112,31 +1105,31 @@ namespace webServices
 
                         if (Source == "LEVART")
                         {
-                            o.WriteLine("total=" + xroomss.SelectSingleNode(@"ota:Total", nsmgr).Attributes["AmountAfterTax"].Value);
+                            o.WriteLine("total=" + roomStay.SelectSingleNode(@"ota:Total", nsmgr).Attributes["AmountAfterTax"].Value);
                         }
 
                         XmlNodeList roomRates;
                         if (Source == "SITEMINDER")
                         {
-                            o.WriteLine("room type=" + xroomss.SelectSingleNode(@"ota:RoomTypes/ota:RoomType", nsmgr).Attributes["RoomTypeCode"].Value);
+                            o.WriteLine("room type=" + roomStay.SelectSingleNode(@"ota:RoomTypes/ota:RoomType", nsmgr).Attributes["RoomTypeCode"].Value);
                             // SITEMINDER writes the room count once, from the first RoomRate's
                             // NumberOfUnits.
-                            o.WriteLine("room count=" + xroomss.SelectSingleNode(@"ota:RoomRates/ota:RoomRate[1]", nsmgr).Attributes["NumberOfUnits"].Value);
+                            o.WriteLine("room count=" + roomStay.SelectSingleNode(@"ota:RoomRates/ota:RoomRate[1]", nsmgr).Attributes["NumberOfUnits"].Value);
 
-                            XmlNodeList dt1s = xroomss.SelectNodes(@"ota:RatePlans/ota:RatePlan", nsmgr);
-                            foreach (XmlNode dt1 in dt1s)
+                            XmlNodeList ratePlans = roomStay.SelectNodes(@"ota:RatePlans/ota:RatePlan", nsmgr);
+                            foreach (XmlNode ratePlan in ratePlans)
                             {
 
                                 // Rate plan codes are keyed by each plan's EffectiveDate, one line
                                 // per plan.
-                                DateTime dt2 = DateTime.Parse(dt1.Attributes["EffectiveDate"].Value);
-                                if (dt1.Attributes["RatePlanCode"] != null)
-                                    o.WriteLine("rate code " + dt2.ToString("yyyy-MM-dd") + "=" + dt1.Attributes["RatePlanCode"].Value);
+                                DateTime effectiveDate = DateTime.Parse(ratePlan.Attributes["EffectiveDate"].Value);
+                                if (ratePlan.Attributes["RatePlanCode"] != null)
+                                    o.WriteLine("rate code " + effectiveDate.ToString("yyyy-MM-dd") + "=" + ratePlan.Attributes["RatePlanCode"].Value);
 
                             }
                         }
                         
-                        roomRates = xroomss.SelectNodes(@"ota:RoomRates/ota:RoomRate", nsmgr);
+                        roomRates = roomStay.SelectNodes(@"ota:RoomRates/ota:RoomRate", nsmgr);
 
                         foreach (XmlNode roomRate in roomRates)
                         {
@@ -1172,7 +1165,7 @@ namespace webServices
                                         if (Source == "SITEMINDER")
                                         {
                                             if (vv.SelectSingleNode(@"ota:Total", nsmgr).Attributes["AmountAfterTax"] != null)
-                                                totalAmount = (onePointOne * double.Parse(vv.SelectSingleNode(@"ota:Total", nsmgr).Attributes["AmountAfterTax"].Value)).ToString("0.00");
+                                                totalAmount = (multiplier * double.Parse(vv.SelectSingleNode(@"ota:Total", nsmgr).Attributes["AmountAfterTax"].Value)).ToString("0.00");
                                             else
                                             if (vv.SelectSingleNode(@"ota:Total", nsmgr).Attributes["AmountBeforeTax"] != null)
                                             {
@@ -1184,7 +1177,7 @@ namespace webServices
                                                 // multiplied by 1.1, so 100.00 becomes 110.00.
                                                 if (!DoubleTax)
                                                     t *= 1.1F;
-                                                totalAmount = (onePointOne * t).ToString("0.00");
+                                                totalAmount = (multiplier * t).ToString("0.00");
                                             }
                                         }
                                         else
@@ -1218,7 +1211,7 @@ namespace webServices
                                                     double t = double.Parse(vv.SelectSingleNode(@"ota:Total", nsmgr).Attributes["AmountBeforeTax"].Value);
                                                     if (!DoubleTax)
                                                         t *= 1.1;
-                                                    totalAmount = (onePointOne * t).ToString("0.00");
+                                                    totalAmount = (multiplier * t).ToString("0.00");
                                                 }
                                         }
                                         catch
@@ -1250,7 +1243,7 @@ namespace webServices
                         }
 
 
-                        v = xroomss.SelectNodes(@"ota:GuestCounts/ota:GuestCount", nsmgr);
+                        v = roomStay.SelectNodes(@"ota:GuestCounts/ota:GuestCount", nsmgr);
                         // AgeQualifyingCode is required. Several codes map to the same label, so
                         // one room can produce repeated adults=, infants=, children= or teenagers=
                         // lines; unlisted codes are dropped.
