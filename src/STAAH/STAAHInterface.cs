@@ -23,19 +23,18 @@ namespace STAAH
         public void getStatic(string output)
         {
             webServices.webService.Source = "STAAH";
-            string[] credentials = new string[2];
-            string[] str = new string[7];
+            string[] credentials = webServices.g.getCredentials();
+            string[] parameters = new string[7];
 
-            credentials = webServices.g.getCredentials();
-            str[0] = webServices.g.getConfigValue("hotel");
-            str[1] = credentials[0];
-            str[2] = credentials[1];
+            parameters[0] = webServices.g.getConfigValue("hotel");
+            parameters[1] = credentials[0];
+            parameters[2] = credentials[1];
 
             // Fills the placeholders in a copy of the template field, so the field keeps them for
             // the next call.
-            string fetch = getstatic.Replace("HHHHHH", str[0]);
-            fetch = fetch.Replace("UUUUUU", str[1]);
-            fetch = fetch.Replace("PPPPPP", str[2]);
+            string fetch = getstatic.Replace("HHHHHH", parameters[0]);
+            fetch = fetch.Replace("UUUUUU", parameters[1]);
+            fetch = fetch.Replace("PPPPPP", parameters[2]);
 
             // A null response is logged and no output file is created or overwritten.
             System.Xml.XmlDocument xmlResponse = webServices.webService.request(fetch, credentials[0], credentials[1], webServices.g.getConfigValue("getep"), "fetchroomtype");
@@ -45,14 +44,14 @@ namespace STAAH
             }
             else
             {
-                System.Xml.XmlNodeList apList = xmlResponse.SelectNodes("//Room");
+                System.Xml.XmlNodeList rooms = xmlResponse.SelectNodes("//Room");
                 StreamWriter sw = new StreamWriter(File.Open(output, FileMode.Create));
-                for (int i = 0; i < apList.Count; i++)
+                for (int i = 0; i < rooms.Count; i++)
                 {
-                    string rt = apList[i].SelectSingleNode("RoomType").Attributes["Id"].Value;
-                    string rtname = apList[i].SelectSingleNode("RoomType").Attributes["Name"].Value;
-                    string rp = apList[i].SelectSingleNode("RatePlan").Attributes["Id"].Value;
-                    string rpname = apList[i].SelectSingleNode("RatePlan").Attributes["Name"].Value;
+                    string rt = rooms[i].SelectSingleNode("RoomType").Attributes["Id"].Value;
+                    string rtname = rooms[i].SelectSingleNode("RoomType").Attributes["Name"].Value;
+                    string rp = rooms[i].SelectSingleNode("RatePlan").Attributes["Id"].Value;
+                    string rpname = rooms[i].SelectSingleNode("RatePlan").Attributes["Name"].Value;
                     // Writes one CSV row per Room: room type id, quoted room type name, rate plan
                     // id, quoted rate plan name. For example: 12,"Double",34,"BAR".
                     sw.WriteLine(rt + ",\"" + rtname + "\"," + rp + ",\"" + rpname + "\"");
@@ -77,7 +76,7 @@ namespace STAAH
             XmlElement a = doc.CreateElement("", "Errors", "");
             XmlElement e = doc.CreateElement("", "Error", "");
             XmlAttribute s = doc.CreateAttribute("", "ShortText", "");
-            s.Value = (string)strMessage;
+            s.Value = strMessage;
             e.Attributes.Append(s);
 
             a.AppendChild(e);
@@ -116,7 +115,7 @@ namespace STAAH
                 // for each row
                 line = file.ReadLine();
                 parts = line.Split(',');
-                for (int i = 0; i <= (int)parts.GetUpperBound(0); i++)
+                for (int i = 0; i <= parts.GetUpperBound(0); i++)
                 {
                     //for each keyval pair
                     keyval = parts[i].Split('=');
@@ -160,17 +159,14 @@ namespace STAAH
                             req.rooms[roomCounter].avail[availCounter].FinishDate = Convert.ToDateTime(keyval[1]);
                             break;
                         case "Count":
-                            int scount = Convert.ToInt32(keyval[1]);
-                            req.rooms[roomCounter].avail[availCounter].Count = scount;
+                            req.rooms[roomCounter].avail[availCounter].Count = Convert.ToInt32(keyval[1]);
                             break;
                     }
                 }//for each keyval pair
             }//EOF
             file.Close();
 
-            HttpWebRequest http;
-
-            http = (HttpWebRequest)HttpWebRequest.Create(webServices.g.getConfigValue("putep"));
+            HttpWebRequest http = (HttpWebRequest)HttpWebRequest.Create(webServices.g.getConfigValue("putep"));
 
             http.Method = "POST";
             http.ContentType = "text/xml";
@@ -210,8 +206,7 @@ namespace STAAH
             Stream responseStream = webResponse.GetResponseStream();
             XmlDocument doc = new XmlDocument();
             StreamReader reader = new StreamReader(responseStream, Encoding.GetEncoding("utf-8"));
-            string r = "";
-            r = reader.ReadToEnd();
+            string r = reader.ReadToEnd();
             // The body is read first so that the server's error text can be logged before
             // returning 1.
             if (error)
@@ -243,20 +238,19 @@ namespace STAAH
                 doc.Save(webServices.g.filepath + "tx\\tx" + DateTime.Now.ToString("yyMMdd-HHmmss-fffff") + "-put_1.xml");
             }
             // some checks
-            System.Xml.XmlNode node;
             // Assumes the response begins with an XML declaration, so index 1 is the root element.
             // Its first child is either OTA_ErrorRS or the node whose first child is checked for
             // Success.
-            node = doc.ChildNodes[1];
+            System.Xml.XmlNode node = doc.ChildNodes[1];
             node = node.ChildNodes[0];
             if (node.Name == "OTA_ErrorRS")
             {
                 string timeStamp = node.Attributes["TimeStamp"].Value;
-                string eType = node.Attributes["ErrorCode"].Value;
-                string eStatus = node.Attributes["ErrorMessage"].Value;
+                string errorCode = node.Attributes["ErrorCode"].Value;
+                string errorMessage = node.Attributes["ErrorMessage"].Value;
                 webServices.g.WriteLog("Error sending availability", -18);
-                webServices.g.WriteLog("Error (" + eType + ") " + eStatus);
-                webServices.g.writeInfile("error", "error sending " + eStatus);
+                webServices.g.WriteLog("Error (" + errorCode + ") " + errorMessage);
+                webServices.g.writeInfile("error", "error sending " + errorMessage);
 
             }
             else if (node.FirstChild.Name == "Success")
