@@ -19,7 +19,6 @@ namespace UseROSS
 
         public UseROSS()
         {
-            Version ver = Assembly.GetExecutingAssembly().GetName().Version;
         }
 
         /// <summary>
@@ -70,12 +69,10 @@ namespace UseROSS
         {
             // sendROSSMessage puts webService.Source at the front of its log lines.
             webService.Source = "USEROSS";
-            string[] creds = new string[2];
-
             // Seven slots so sendROSSMessage can read indexes up to 4. Slot 0 holds the hotel
             // setting, which sendROSSMessage puts into no message.
             string[] parameters = new string[7];
-            creds = g.getCredentials();
+            string[] creds = g.getCredentials();
             parameters[0] = g.getConfigValue("hotel");
             parameters[1] = creds[0];
             parameters[2] = creds[1];
@@ -111,10 +108,8 @@ namespace UseROSS
         {
             Dictionary<int, UseROSS.roomDescription> rd = new Dictionary<int, UseROSS.roomDescription>();
             webService.Source = "USEROSS";
-            string[] creds = new string[2];
-
             string[] parameters = new string[7];
-            creds = g.getCredentials();
+            string[] creds = g.getCredentials();
             parameters[0] = g.getConfigValue("hotel");
             parameters[1] = creds[0];
             parameters[2] = creds[1];
@@ -140,11 +135,11 @@ namespace UseROSS
             for (int i = 0; i < rooms.Count; i++)
             {
                 XmlNode room = rooms[i];
-                int id = int.Parse(room.SelectSingleNode("room_id").InnerText.ToString());
-                string name = room.SelectSingleNode("name").InnerText.ToString();
+                int id = int.Parse(room.SelectSingleNode("room_id").InnerText);
+                string name = room.SelectSingleNode("name").InnerText;
                 int baseID = id;
-                if (room.SelectSingleNode("is_derived").InnerText.ToString() == "1")
-                    baseID = int.Parse(room.SelectSingleNode("derived_rooms/item/room_id").InnerText.ToString());
+                if (room.SelectSingleNode("is_derived").InnerText == "1")
+                    baseID = int.Parse(room.SelectSingleNode("derived_rooms/item/room_id").InnerText);
                 rd.Add(id, new roomDescription(id, name, baseID));
             }
 
@@ -158,10 +153,8 @@ namespace UseROSS
         public void getRoomCodes(string output)
         {
             webService.Source = "USEROSS";
-            string[] creds = new string[2];
-
             string[] parameters = new string[7];
-            creds = g.getCredentials();
+            string[] creds = g.getCredentials();
             parameters[0] = g.getConfigValue("hotel");
             parameters[1] = creds[0];
             parameters[2] = creds[1];
@@ -187,13 +180,13 @@ namespace UseROSS
             TextWriter tw = fi.CreateText();
 
             XmlNode xn;
-            tw.WriteLine("#-hotel-id," + hotel.InnerText.ToString());
+            tw.WriteLine("#-hotel-id," + hotel.InnerText);
             for (int i = 0; i < rooms.Count; i++)
             {
                 xn = rooms[i].SelectSingleNode("is_derived");
                 if(xn.InnerXml != "1")
-                    tw.WriteLine(rooms[i].SelectSingleNode("room_id").InnerText.ToString()
-                        + "," + rooms[i].SelectSingleNode("name").InnerText.ToString());
+                    tw.WriteLine(rooms[i].SelectSingleNode("room_id").InnerText
+                        + "," + rooms[i].SelectSingleNode("name").InnerText);
             }
             tw.Close();
         }
@@ -207,7 +200,6 @@ namespace UseROSS
         {
                         
             string id = "";
-            string[] creds = new string[2];
             string[] parameters = new string[7];
 
             // Without room details the base type of a booking cannot be looked up, so nothing is
@@ -256,7 +248,7 @@ namespace UseROSS
 
             webService.Source = "USEROSS";
 
-            creds = g.getCredentials();
+            string[] creds = g.getCredentials();
             parameters[0] = g.getConfigValue("hotel");
             parameters[1] = creds[0];
             parameters[2] = creds[1];
@@ -520,13 +512,13 @@ namespace UseROSS
             tw.WriteLine("file create time=" + System.DateTime.Now.ToString("HH:mm:ss"));
 
             // write new reservation info local log            
-            StreamWriter s1 = new StreamWriter(File.Open(g.filepath + "log\\cm-resv.txt", FileMode.Append));
+            StreamWriter resvLog = new StreamWriter(File.Open(g.filepath + "log\\cm-resv.txt", FileMode.Append));
             // The cm-resv.txt line is built piece by piece across the method and only ended by the
             // WriteLine after the room loop.
-            s1.Write(System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + uniqueId + " " + action + " " + modified.ToString());
+            resvLog.Write(System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + uniqueId + " " + action + " " + modified.ToString());
 
             g.WriteLog("booking: " + uniqueId + " " + action + " " + modified.ToString() + " " + x.SelectSingleNode("//created").InnerText, 0, true);
-            s1.Write(" " + x.SelectSingleNode("//created").InnerText);
+            resvLog.Write(" " + x.SelectSingleNode("//created").InnerText);
 
             tw.WriteLine("id=" + uniqueId);
 
@@ -555,7 +547,7 @@ namespace UseROSS
 
             xml = null;
 
-            s1.Write(" " + ID);
+            resvLog.Write(" " + ID);
 
             try
             {
@@ -565,7 +557,7 @@ namespace UseROSS
                 xml = x.SelectSingleNode("//last_name");
                 tw.WriteLine("surname=" + xml.InnerText);
 
-                s1.Write(" " + xml.InnerText);
+                resvLog.Write(" " + xml.InnerText);
             }
             catch (Exception)
             {
@@ -589,7 +581,7 @@ namespace UseROSS
             {
                 g.WriteLog("cm-get::USEROSS Error extracting total", -33, false);
                 tw.Close();
-                s1.Close();
+                resvLog.Close();
                 return "ERROR";
             }
 
@@ -597,7 +589,7 @@ namespace UseROSS
             try
             {
                 address = x.SelectSingleNode("//address").InnerText;
-                s1.Write(" " + address + " ");
+                resvLog.Write(" " + address + " ");
 
             }
             catch (Exception)
@@ -715,47 +707,47 @@ namespace UseROSS
             // anywhere in it, so only that room's adults and children are counted. The same holds
             // for every "//" lookup in this method.
             XmlNode roomNode = x.SelectSingleNode("//item");
-            int p = 0;
-            int c = 0;
+            int adults = 0;
+            int children = 0;
             try
             {
                 xml = roomNode.SelectSingleNode("adults");
                 if (xml != null)
-                    p = p + Convert.ToInt32(xml.InnerText);
+                    adults = adults + Convert.ToInt32(xml.InnerText);
 
                 xml = roomNode.SelectSingleNode("children");
                 if (xml != null)
-                    c = c + Convert.ToInt32(xml.InnerText);
+                    children = children + Convert.ToInt32(xml.InnerText);
             }
             catch (Exception)
             {
                 g.WriteLog("cm:get::USEROSS No person count", 0, false);
             }
 
-            int[] ppr = new int[roomcount];
-            int[] cpr = new int[roomcount];
+            int[] adultsPerRoom = new int[roomcount];
+            int[] childrenPerRoom = new int[roomcount];
 
             // Deals people out one at a time across the rooms, so 5 adults in 2 rooms gives 3 and
             // 2. With a zero or negative count the do-loop runs once and adds nobody.
             do
             {
                 for (int i = 0; i < roomcount; i++)
-                    if (p > 0)
+                    if (adults > 0)
                     {
-                        ppr[i]++;
-                        p--;
+                        adultsPerRoom[i]++;
+                        adults--;
                     }
-            } while (p > 0);
+            } while (adults > 0);
 
             do
             {
                 for (int i = 0; i < roomcount; i++)
-                    if (c > 0)
+                    if (children > 0)
                     {
-                        cpr[i]++;
-                        c--;
+                        childrenPerRoom[i]++;
+                        children--;
                     }
-            } while (c > 0);
+            } while (children > 0);
 
 
             for (int i = 0; i < roomcount; i++)
@@ -767,7 +759,7 @@ namespace UseROSS
                 {
                     arriveDate = DateTime.Parse(x.SelectSingleNode("//start_date").InnerText);
                     tw.WriteLine("arrive=" + arriveDate.ToString("yyyy-MM-dd"));
-                    s1.Write(" " + arriveDate.ToString("yyyy-MM-dd"));
+                    resvLog.Write(" " + arriveDate.ToString("yyyy-MM-dd"));
                 }
                 catch (Exception)
                 {
@@ -802,7 +794,7 @@ namespace UseROSS
                     // Derived room types report their base room from getRoomDetails. An id not in
                     // d throws KeyNotFoundException, which is caught after the room type line was
                     // already written.
-                    tw.WriteLine("base type=" + d[(int.Parse(x.SelectSingleNode("//room_id").InnerText.ToString()))].baseID.ToString());
+                    tw.WriteLine("base type=" + d[int.Parse(x.SelectSingleNode("//room_id").InnerText)].baseID.ToString());
                 }
                 catch (Exception e)
                 {
@@ -826,11 +818,11 @@ namespace UseROSS
                         m++;
                 }
 
-                tw.WriteLine("adults=" + ppr[i].ToString());
-                tw.WriteLine("children=" + cpr[i].ToString());
+                tw.WriteLine("adults=" + adultsPerRoom[i].ToString());
+                tw.WriteLine("children=" + childrenPerRoom[i].ToString());
             }
-            s1.WriteLine();
-            s1.Close();
+            resvLog.WriteLine();
+            resvLog.Close();
 
             webService.writeNotes(tw, x.SelectSingleNode("//comments").InnerText);
 
@@ -914,7 +906,7 @@ namespace UseROSS
                     int i = 0;
                     while (i < errors.Count)
                     {
-                        webServices.g.WriteLog(webService.Source + ":: Error sending availability: USEROSS returned: " + errors[i].Attributes["ShortText"].Value.ToString(), -1800, false);
+                        webServices.g.WriteLog(webService.Source + ":: Error sending availability: USEROSS returned: " + errors[i].Attributes["ShortText"].Value, -1800, false);
                         return null;
 
                     }
@@ -968,10 +960,8 @@ namespace UseROSS
             public XmlDocument toXML()
             {
                 webService.Source = "USEROSS";
-                string[] creds = new string[2];
-
                 string[] parameters = new string[7];
-                creds = g.getCredentials();
+                string[] creds = g.getCredentials();
                 XmlDocument doc=null;
                 parameters[0] = g.getConfigValue("hotel");
                 parameters[1] = creds[0];
@@ -1042,8 +1032,7 @@ namespace UseROSS
                         if (doc == null)
                             return null;
 
-                        XmlNode error;
-                        error = doc.SelectSingleNode("//code");
+                        XmlNode error = doc.SelectSingleNode("//code");
                         if (error != null)
                             if (error.InnerText != "0")
                                 return doc;
@@ -1271,7 +1260,7 @@ namespace UseROSS
                         case "RoomTypeID":
                             // Index of the room type about to be added, used by the cases below.
                             roomcount = r.roomCount;
-                            roomTypes rt = r.roomadd(txt[1]);
+                            r.roomadd(txt[1]);
                             break;
 
                         case "FromDate":
@@ -1309,8 +1298,7 @@ namespace UseROSS
 
                         case "Count":
                             // A non-numeric count throws, and it is not caught here.
-                            int count = Convert.ToInt32(txt[1]);
-                            r.rooms[roomcount].avail[idx].Count = count;
+                            r.rooms[roomcount].avail[idx].Count = Convert.ToInt32(txt[1]);
                             break;
                     }
                 }
@@ -1322,9 +1310,7 @@ namespace UseROSS
             if (oXmlDoc == null)
                 return 1;
 
-            XmlNode error;
-
-            error = oXmlDoc.SelectSingleNode("//code");
+            XmlNode error = oXmlDoc.SelectSingleNode("//code");
             if (error != null)            
                 if (error.InnerText != "0")
                 {
