@@ -42,9 +42,7 @@ namespace Aldedex
             public bool toXML()
             {
                 webServices.webService.Source = "ALDEDEX";
-                string[] credentials = new string[2];
                 string[] parameters = new string[7];
-                credentials = webServices.g.getCredentials();
 
                 XmlDocument xmlRes = null;
                 string strXML;
@@ -114,11 +112,9 @@ namespace Aldedex
                         sent = false;
                         continue;
                     }
-                    System.Xml.Serialization.XmlSerializer reqD = null;
-                    System.Xml.XmlReader xmlReader = null;
-                    reqD = new System.Xml.Serialization.XmlSerializer(typeof(response));
-                    xmlReader = System.Xml.XmlReader.Create(new StringReader(xmlRes.OuterXml));
-                    response msg = (response)reqD.Deserialize(xmlReader);
+                    System.Xml.Serialization.XmlSerializer xmlSer = new System.Xml.Serialization.XmlSerializer(typeof(response));
+                    System.Xml.XmlReader xmlReader = System.Xml.XmlReader.Create(new StringReader(xmlRes.OuterXml));
+                    response msg = (response)xmlSer.Deserialize(xmlReader);
                     if (msg.status == "failed")
                     {
                         webServices.g.WriteLog("ALDEDEX remote server reports error: " + msg.description[0].error + " room " + rooms[j].InvCode, -19);
@@ -155,9 +151,7 @@ namespace Aldedex
             {
                 webServices.webService.Source = "ALDEDEX";
 
-                string[] credentials = new string[2];
                 string[] parameters = new string[7];
-                credentials = webServices.g.getCredentials();
 
                 XmlDocument xmlRes = null;
                 string strXML;
@@ -226,11 +220,9 @@ namespace Aldedex
                     return false;
 
                 }
-                System.Xml.Serialization.XmlSerializer reqD = null;
-                System.Xml.XmlReader xmlReader = null;
-                reqD = new System.Xml.Serialization.XmlSerializer(typeof(response));
-                xmlReader = System.Xml.XmlReader.Create(new StringReader(xmlRes.OuterXml));
-                response msg = (response)reqD.Deserialize(xmlReader);
+                System.Xml.Serialization.XmlSerializer xmlSer = new System.Xml.Serialization.XmlSerializer(typeof(response));
+                System.Xml.XmlReader xmlReader = System.Xml.XmlReader.Create(new StringReader(xmlRes.OuterXml));
+                response msg = (response)xmlSer.Deserialize(xmlReader);
                 if (msg.status == "failed")
                 {
                     webServices.g.WriteLog("ALDEDEX remote server reports error: " + msg.description[0].error, -108);
@@ -417,8 +409,7 @@ namespace Aldedex
             webServices.webService.Source = "ALDEDEX";
             param[3] = webServices.g.getConfigValue("hotel");
 
-            XmlDocument xmlRes = null;
-            xmlRes = sendMessage(getChannels, param, "get_sites.php");
+            XmlDocument xmlRes = sendMessage(getChannels, param, "get_sites.php");
             if (xmlRes == null)
             {
                 webServices.g.WriteLog("ALDEDEX Error retrieving channels", -17);
@@ -439,15 +430,15 @@ namespace Aldedex
                 xmlSer = new System.Xml.Serialization.XmlSerializer(typeof(sites));
                 xmlReader = System.Xml.XmlReader.Create(new StringReader(xmlRes.OuterXml));
 
-                sites rooms = (sites)xmlSer.Deserialize(xmlReader);
+                sites siteList = (sites)xmlSer.Deserialize(xmlReader);
                 System.IO.FileInfo oInfo = new System.IO.FileInfo(webServices.webService.folder + "\\cm-get-codes.csv");
                 System.IO.TextWriter oWrite = oInfo.CreateText();
                            System.IO.StreamWriter s = new System.IO.StreamWriter(new FileStream(webServices.g.filepath + "channels.csv", FileMode.Create));
             
-                foreach (sitesSite r in rooms.site)
+                foreach (sitesSite site in siteList.site)
                 {
-                    string id = r.siteid;
-                    string channel = r.sitename;
+                    string id = site.siteid;
+                    string channel = site.sitename;
                     string description = channel;
                     s.WriteLine(id + ",\"" + channel + "\",\"" + description + "\"");
 
@@ -464,8 +455,7 @@ namespace Aldedex
             string[] param = new string[7];
             param[3] = webServices.g.getConfigValue("hotel");
 
-            XmlDocument xmlRes = null;
-            xmlRes = sendMessage(getrooms, param, "get_roomtypes.php");
+            XmlDocument xmlRes = sendMessage(getrooms, param, "get_roomtypes.php");
             if (xmlRes == null)
             {
                 webServices.g.WriteLog("ALDEDEX Error retrieving rooms", -17);
@@ -509,7 +499,6 @@ namespace Aldedex
         public void downloadBookings(string filename,bool doReply)
         {
             webServices.webService.Source = "ALDEDEX";
-            string[] credentials = new string[2];
             string[] param = new string[7];
             param[3] = webServices.g.getConfigValue("hotel");
 
@@ -540,20 +529,20 @@ namespace Aldedex
             }
             else
                 xmlDoc.Load(filename);
-            System.Xml.Serialization.XmlSerializer msgT = null;
+            System.Xml.Serialization.XmlSerializer xmlSer = null;
             System.Xml.XmlReader msgReader = null;
             if (xmlDoc.DocumentElement.Name == "response")
             {
-                msgT = new System.Xml.Serialization.XmlSerializer(typeof(response));
+                xmlSer = new System.Xml.Serialization.XmlSerializer(typeof(response));
                 msgReader = System.Xml.XmlReader.Create(new StringReader(xmlDoc.OuterXml));
-                response msg = (response)msgT.Deserialize(msgReader);
+                response msg = (response)xmlSer.Deserialize(msgReader);
                 webServices.g.WriteLog("ALDEDEX remote server reports error: " + msg.description[0].error,-20);
             }
             else
             {
-                msgT = new System.Xml.Serialization.XmlSerializer(typeof(bookings));
+                xmlSer = new System.Xml.Serialization.XmlSerializer(typeof(bookings));
                 msgReader = System.Xml.XmlReader.Create(new StringReader(xmlDoc.OuterXml));
-                bookings list = (bookings)msgT.Deserialize(msgReader);
+                bookings list = (bookings)xmlSer.Deserialize(msgReader);
                 XMLfilename = webServices.webService.xmlFile;
 
                 bool processed = false;
@@ -582,8 +571,7 @@ namespace Aldedex
                 }
                 if (processed)
                 {
-                    string ID;
-                    ID = webServices.g.GetID(false);
+                    string ID = webServices.g.GetID(false);
                     System.IO.TextWriter w = new StreamWriter(webServices.g.filepath + "interface\\tmp-in-" +
                         "cm-get" + "-" + ID + ".txt");
                     w.Write(Convert.ToInt32(ID).ToString("000000000") + " " + DateTime.Now.ToString("dd/MM/yy  HH:mm:ss  ") + "" + "cm-get" + "    file rx   ");
@@ -602,24 +590,23 @@ namespace Aldedex
         }
         public ResvData outputReservation(bookingsBooking x, System.Xml.XmlDocument xmlDoc)
         {
-            string ID;
-            ID = webServices.g.GetNextID();
+            string ID = webServices.g.GetNextID();
             System.IO.TextWriter w = null;
-            string tp = "";
+            string reference = "";
             try
             {
-                tp = x.sitereference;
+                reference = x.sitereference;
             }
             catch
             {
                 webServices.g.WriteLog("Get ALDEDEX Error extracting ID", -31);
                 return new ResvData("ERROR", "ERROR", "", "", "");
             }
-            if (tp == "")
+            if (reference == "")
             {
                 try
                 {
-                    tp = x.bookingid;
+                    reference = x.bookingid;
                 }
                 catch
                 {
@@ -635,10 +622,10 @@ namespace Aldedex
             catch
             {
             }
-            string tid = "";
+            string bookingID = "";
             try
             {
-                tid = x.bookingid;
+                bookingID = x.bookingid;
             }
             catch
             {
@@ -657,39 +644,38 @@ namespace Aldedex
             w.WriteLine("channel manager=ALDEDEX");
             w.WriteLine("file create date=" + DateTime.Now.ToString("yyyy-MM-dd"));
             w.WriteLine("file create time=" + DateTime.Now.ToString("HH:mm:ss"));
-            System.IO.StreamWriter c = new StreamWriter(new FileStream(webServices.g.filepath + "log\\cm-resv.txt", FileMode.Append));
-            c.Write(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + tid + " " + modType + " ");
-            c.Write(" " + x.bookingtime);
+            System.IO.StreamWriter resvLog = new StreamWriter(new FileStream(webServices.g.filepath + "log\\cm-resv.txt", FileMode.Append));
+            resvLog.Write(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + bookingID + " " + modType + " ");
+            resvLog.Write(" " + x.bookingtime);
             if (x.bookingtime.CompareTo(lastDate) > 0)
                 lastDate = x.bookingtime;
-            w.WriteLine("id=" + tid);
+            w.WriteLine("id=" + bookingID);
             w.WriteLine("cm-get version=" + Assembly.GetExecutingAssembly().GetName().Version.ToString());
             w.WriteLine("tx file name=" + XMLfilename);
-            w.WriteLine("reference=" + tp);
-            string pref = "satin" + ID;
-            w.WriteLine("pms reference=" + pref);
+            w.WriteLine("reference=" + reference);
+            string pmsReference = "satin" + ID;
+            w.WriteLine("pms reference=" + pmsReference);
 
             if (modType == "Cancelled")
             {
                 w.WriteLine("action=cancel");
-                webServices.g.WriteLog("Cancelled booking " + ID + " ID = " + tp);
+                webServices.g.WriteLog("Cancelled booking " + ID + " ID = " + reference);
                 w.Close();
-                c.Close();
+                resvLog.Close();
                 webServices.g.UploadFile(webServices.webService.folder + "\\booking-" +
                                     ID + ".txt");
 
-                string tm2 = x.bookingid;
-                return new ResvData(tp, tm2, ID, "", x.cancelledid);
+                return new ResvData(reference, x.bookingid, ID, "", x.cancelledid);
             }
             else if (modType == "Modified" || modType == "Reinstated")
             {
                 w.WriteLine("action=modify");
-                webServices.g.WriteLog("Modified booking " + ID + " ID = " + tp);
+                webServices.g.WriteLog("Modified booking " + ID + " ID = " + reference);
             }
             else
             {
                 w.WriteLine("action=new");
-                webServices.g.WriteLog("New booking " + ID + " ID = " + tp);
+                webServices.g.WriteLog("New booking " + ID + " ID = " + reference);
             }
             try
             {
@@ -701,29 +687,29 @@ namespace Aldedex
                 webServices.g.WriteLog("cm-get::ALDEDEX Error extracting source", -35);
             }
             string tmp = null;
-            c.Write(" " + tp);
+            resvLog.Write(" " + reference);
             try
             {
 
                 w.WriteLine("first name=" + HttpUtility.HtmlDecode(x.guestfirstname));
                 w.WriteLine("surname=" + HttpUtility.HtmlDecode(x.guestlastname));
-                c.Write(" " + x.guestlastname);
+                resvLog.Write(" " + x.guestlastname);
             }
             catch (System.Exception er)
             {
                 webServices.g.WriteLog("cm-get::ALDEDEX Error getting booking name", -31);
             }
-            double tot = 0;
+            double total = 0;
             try
             {
                 w.WriteLine("total=" + x.totalcost);
-                tot = double.Parse(x.totalcost);
+                total = double.Parse(x.totalcost);
             }
             catch (System.Exception er)
             {
                 webServices.g.WriteLog("cm-get::ALDEDEX Error extracting total", -33);
                 w.Close();
-                c.Close();
+                resvLog.Close();
                 return new ResvData("ERROR", "ERROR", "", "", "");
             }
             tmp = x.arrivaltime;
@@ -737,15 +723,15 @@ namespace Aldedex
                 w.WriteLine("email=" + tmp);
             if (x.guestaddress != null && x.guestaddress.Length > 0)
             {
-                bookingsBookingGuestaddress[] c2 = x.guestaddress;
-                if (c2[0].address.Length > 0)
-                    w.WriteLine("address 1=" + HttpUtility.HtmlDecode(c2[0].address));
-                if (c2[0].city.Length > 0)
-                    w.WriteLine("suburb=" + c2[0].city);
-                if (c2[0].state.Length > 0)
-                    w.WriteLine("state=" + c2[0].state);
-                if (c2[0].postcode.Length > 0)
-                    w.WriteLine("postcode=" + c2[0].postcode);
+                bookingsBookingGuestaddress[] guestAddress = x.guestaddress;
+                if (guestAddress[0].address.Length > 0)
+                    w.WriteLine("address 1=" + HttpUtility.HtmlDecode(guestAddress[0].address));
+                if (guestAddress[0].city.Length > 0)
+                    w.WriteLine("suburb=" + guestAddress[0].city);
+                if (guestAddress[0].state.Length > 0)
+                    w.WriteLine("state=" + guestAddress[0].state);
+                if (guestAddress[0].postcode.Length > 0)
+                    w.WriteLine("postcode=" + guestAddress[0].postcode);
 
             }
             if (x.creditcard != null && x.creditcard.Length > 0)
@@ -770,70 +756,69 @@ namespace Aldedex
 
 
             }
-            List<Rooms> rms = new List<Rooms>();
+            List<Rooms> rooms = new List<Rooms>();
 
             foreach (bookingsBookingRoom b in x.rooms)
             {
                 int z = 0;
                 while (z < b.roomstays.Length)
                 {
-                    Rooms rr = new Rooms();
-                    int.TryParse(b.roomid, out rr.roomid);
-                    DateTime.TryParse(b.roomstays[z].date, out rr.startDate);
+                    Rooms room = new Rooms();
+                    int.TryParse(b.roomid, out room.roomid);
+                    DateTime.TryParse(b.roomstays[z].date, out room.startDate);
 
-                    rr.finishDate = rr.startDate.AddDays(1);
-                    rr.adults = b.roomstays[z].adultcount;
-                    rr.children = b.roomstays[z].childcount;
-                    rr.roomCount = b.roomstays[z].roomquantity;
-                    int b0 = 0;
+                    room.finishDate = room.startDate.AddDays(1);
+                    room.adults = b.roomstays[z].adultcount;
+                    room.children = b.roomstays[z].childcount;
+                    room.roomCount = b.roomstays[z].roomquantity;
 
                     double tcost = 0;
                     double.TryParse(b.roomstays[z].totalcost, out tcost);
-                    rr.addDayRate(rr.startDate, tcost / double.Parse(rr.roomCount));
+                    room.addDayRate(room.startDate, tcost / double.Parse(room.roomCount));
 
                     z++;
                     while (z < b.roomstays.Length)
                     {
-                        if (rr.adults != b.roomstays[z].adultcount ||
-                            rr.children != b.roomstays[z].childcount ||
-                            rr.roomCount != b.roomstays[z].roomquantity)
+                        if (room.adults != b.roomstays[z].adultcount ||
+                            room.children != b.roomstays[z].childcount ||
+                            room.roomCount != b.roomstays[z].roomquantity)
                         {
                             break;
                         }
-                        DateTime.TryParse(b.roomstays[z].date, out rr.finishDate);
+                        DateTime.TryParse(b.roomstays[z].date, out room.finishDate);
                         double.TryParse(b.roomstays[z].totalcost, out tcost);
-                        rr.addDayRate(rr.finishDate, tcost / double.Parse(rr.roomCount));
-                        rr.finishDate = rr.finishDate.AddDays(1);
+                        room.addDayRate(room.finishDate, tcost / double.Parse(room.roomCount));
+                        room.finishDate = room.finishDate.AddDays(1);
 
                         z++;
                     }
-                    rms.Add(rr);
+                    rooms.Add(room);
                 }
             }
 
-            for (int i = 0; i < rms.Count; i++)
+            for (int i = 0; i < rooms.Count; i++)
             {
-                for (int j = 0; j < int.Parse(rms[i].roomCount); j++)
+                for (int j = 0; j < int.Parse(rooms[i].roomCount); j++)
                 {
-                    int adults = int.Parse(rms[i].adults) / int.Parse(rms[i].roomCount);
-                    int adultR = int.Parse(rms[i].adults) % int.Parse(rms[i].roomCount);
-                    int children = int.Parse(rms[i].children) / int.Parse(rms[i].roomCount);
-                    int childrenR = int.Parse(rms[i].children) % int.Parse(rms[i].roomCount);
+                    int adults = int.Parse(rooms[i].adults) / int.Parse(rooms[i].roomCount);
+                    int adultR = int.Parse(rooms[i].adults) % int.Parse(rooms[i].roomCount);
+                    int children = int.Parse(rooms[i].children) / int.Parse(rooms[i].roomCount);
+                    int childrenR = int.Parse(rooms[i].children) % int.Parse(rooms[i].roomCount);
                     if (j == 0)
                     {
                         adults += adultR;
                         children += childrenR;
                     }
                     w.WriteLine("[room type]");
-                    w.WriteLine("arrive=" + rms[i].startDate.ToString("yyyy-MM-dd"));
-                    c.Write(" " + rms[i].startDate.ToString("yyyy-MM-dd"));
-                    w.WriteLine("depart=" + rms[i].finishDate.ToString("yyyy-MM-dd"));
-                    w.WriteLine("room type=" + rms[i].roomid.ToString());
+                    w.WriteLine("arrive=" + rooms[i].startDate.ToString("yyyy-MM-dd"));
+                    resvLog.Write(" " + rooms[i].startDate.ToString("yyyy-MM-dd"));
+                    w.WriteLine("depart=" + rooms[i].finishDate.ToString("yyyy-MM-dd"));
+                    w.WriteLine("room type=" + rooms[i].roomid.ToString());
                     w.WriteLine("room count=1");
                     w.WriteLine("adults=" + adults);
                     w.WriteLine("children=" + children);
-                    for (int k = 0; k < rms[i].getDayRateLength(); k++)
-                        w.WriteLine(rms[i].getDayRate(k));
+                    for (int k = 0; k < rooms[i].getDayRateLength(); k++)
+                        w.WriteLine(rooms[i].getDayRate(k));
                 }
             }
 
@@ -842,8 +827,8 @@ namespace Aldedex
                 webServices.webService.writeNotes(w, HttpUtility.HtmlDecode(x.specialrequest));
             }
 
-            c.WriteLine();
-            c.Close();
+            resvLog.WriteLine();
+            resvLog.Close();
 
             w.WriteLine("[end]");
             w.WriteLine();
@@ -853,7 +838,7 @@ namespace Aldedex
             w.Close();
             webServices.g.UploadFile(webServices.webService.folder + "\\booking-" +
                                 ID + ".txt");
-            return new ResvData(tp, x.bookingid, ID, (modType == "Modified") ? x.modifiedid : "", "");
+            return new ResvData(reference, x.bookingid, ID, (modType == "Modified") ? x.modifiedid : "", "");
         }
         public static XmlDocument sendMessage(string strXML, string[] parameters, string returnName)
         {
@@ -875,7 +860,6 @@ namespace Aldedex
 
         public Aldedex()
         {
-            System.Version version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
             resvData = new ResvData("ERROR", "ERROR", "", "", "");
         }
 
@@ -911,8 +895,6 @@ namespace Aldedex
             int dateCount = 0;
             string strLine;
             string[] cols, split;
-            DateTime sd = System.DateTime.Today;
-            DateTime fd = System.DateTime.Today;
             bool status;
             while (!s.EndOfStream)
             {
@@ -929,15 +911,14 @@ namespace Aldedex
                             break;
                         case "RoomTypeID":
                             roomCount = req.roomCount;
-                            roomTypes rooms = req.roomadd(split[1]);
+                            req.roomadd(split[1]);
                             break;
                         case "AvailabilityCount":
                             break;
                         case "RateCount":
                             break;
                         case "MinStay":
-                            int minStay = Convert.ToInt32(split[1]);
-                            req.rooms[roomCount].avail[dateCount].MinStay = minStay;
+                            req.rooms[roomCount].avail[dateCount].MinStay = Convert.ToInt32(split[1]);
                             break;
                         case "FromDate":
                             dateCount = req.rooms[roomCount].add();
@@ -974,8 +955,7 @@ namespace Aldedex
                             req.rooms[roomCount].avail[dateCount].FinishDate = req.rooms[roomCount].avail[dateCount].StartDate;
                             break;
                         case "Rate":
-                            int count = System.Convert.ToInt32(split[1]);
-                            req.rooms[roomCount].avail[dateCount].Count = count;
+                            req.rooms[roomCount].avail[dateCount].Count = System.Convert.ToInt32(split[1]);
                             break;
                     }
                 }
@@ -1025,8 +1005,6 @@ namespace Aldedex
             int dateCount = 0;
             string strLine;
             string[] cols, split;
-            DateTime sd = System.DateTime.Today;
-            DateTime fd = System.DateTime.Today;
             bool status;
             while (!s.EndOfStream)
             {
@@ -1043,7 +1021,7 @@ namespace Aldedex
                             break;
                         case "RoomTypeID":
                             roomCount = req.roomCount;
-                            roomTypes rooms = req.roomadd(split[1]);
+                            req.roomadd(split[1]);
                             break;
                         case "AvailabilityCount":
                             break;
@@ -1086,8 +1064,7 @@ namespace Aldedex
                             req.rooms[roomCount].avail[dateCount].FinishDate = req.rooms[roomCount].avail[dateCount].StartDate;
                             break;
                         case "Count":
-                            int count = System.Convert.ToInt32(split[1]);
-                            req.rooms[roomCount].avail[dateCount].Count = count;
+                            req.rooms[roomCount].avail[dateCount].Count = System.Convert.ToInt32(split[1]);
                             break;
                     }
                 }
