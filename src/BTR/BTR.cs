@@ -42,7 +42,7 @@ namespace BTR
         /// </summary>
         public void Finalize()
         {
-            if (fileOpened == true)
+            if (fileOpened)
             {
                 ResetBTR();
                 fileOpened = false;
@@ -90,14 +90,14 @@ namespace BTR
             }
             for (int i = 0; i < sz; i++)
             {
-                dest += ((char)Marshal.ReadByte(dataBuffer, (int)(offset + i))).ToString();
+                dest += ((char)Marshal.ReadByte(dataBuffer, offset + i)).ToString();
             }
         }
         private void readBytes(byte[] dest, int offset, int sz)
         {
             for (int i = 0; i < sz; i++)
             {
-                dest[i] = (Marshal.ReadByte(dataBuffer, (int)(offset + i)));
+                dest[i] = Marshal.ReadByte(dataBuffer, offset + i);
             }
         }
         /// <summary>
@@ -123,7 +123,7 @@ namespace BTR
         {
             for (int i = 0; i < sz; i++)
             {
-                Marshal.WriteByte(dataBuffer, (int)(offset + i), dest[i]);
+                Marshal.WriteByte(dataBuffer, offset + i, dest[i]);
             }
         }
         public string FileName

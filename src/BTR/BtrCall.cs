@@ -16,7 +16,7 @@ namespace BTR
                                             [MarshalAs(UnmanagedType.LPArray, SizeConst = 128)]   byte[] posBlk,
                                             IntPtr      dataBuffer,
                                             ref uint    dataLength,
-                                            [MarshalAs(UnmanagedType.LPArray, SizeConst = 255)]   byte[] keyBffer,
+                                            [MarshalAs(UnmanagedType.LPArray, SizeConst = 255)]   byte[] keyBuffer,
                                             byte        keyLength,
                                             char        keyNum,
                                             ref BTR_CLIENT_ID clientid);
@@ -29,7 +29,7 @@ namespace BTR
                                             [MarshalAs(UnmanagedType.LPArray, SizeConst = 128)]   byte[] posBlk,
                                             ref BTR_VERSION dataBuffer,
                                             ref uint    dataLength,
-                                            [MarshalAs(UnmanagedType.LPArray, SizeConst = 255)]   byte[] keyBffer,
+                                            [MarshalAs(UnmanagedType.LPArray, SizeConst = 255)]   byte[] keyBuffer,
                                             byte        keyLength,
                                             char        keyNum,
                                             ref BTR_CLIENT_ID clientid);
@@ -38,7 +38,7 @@ namespace BTR
                                             [MarshalAs(UnmanagedType.LPArray, SizeConst = 128)]   byte[] posBlk,
                                             ref BTR_FILE_STATS dataBuffer,
                                             ref uint    dataLength,
-                                            [MarshalAs(UnmanagedType.LPArray, SizeConst = 255)]   byte[] keyBffer,
+                                            [MarshalAs(UnmanagedType.LPArray, SizeConst = 255)]   byte[] keyBuffer,
                                             byte        keyLength,
                                             char        keyNum,
                                             ref BTR_CLIENT_ID clientid);
@@ -47,7 +47,7 @@ namespace BTR
                                             [MarshalAs(UnmanagedType.LPArray, SizeConst = 128)]   byte[] posBlk,
                                             ref BTR_FILE_CREATE dataBuffer,
                                             ref uint    dataLength,
-                                            [MarshalAs(UnmanagedType.LPArray, SizeConst = 255)]   byte[] keyBffer,
+                                            [MarshalAs(UnmanagedType.LPArray, SizeConst = 255)]   byte[] keyBuffer,
                                             byte        keyLength,
                                             char        keyNum,
                                             ref BTR_CLIENT_ID clientid);
