@@ -377,12 +377,9 @@ namespace Put
         /// </summary>
         private static string getheader(int returntype)
         {
-            string sDate = "   ";
-            string sTime = "   ";
-            DateTime dt = new DateTime();
-            dt = DateTime.Now;
-            sDate = dt.ToString("yyyy-MM-dd");
-            sTime = dt.ToString("HH:mm:ss");
+            DateTime dt = DateTime.Now;
+            string sDate = dt.ToString("yyyy-MM-dd");
+            string sTime = dt.ToString("HH:mm:ss");
             if (returntype == 1) return sDate + " " + sTime;
             else if (returntype == 2) return sDate; else return sTime;
         }
@@ -420,7 +417,7 @@ namespace Put
         {
             if (p_intByte < 0 || p_intByte > 255)
             {
-                throw new ArgumentOutOfRangeException("p_intByte", (object)p_intByte, "Must be between 1 and 255.");
+                throw new ArgumentOutOfRangeException("p_intByte", p_intByte, "Must be between 1 and 255.");
             }
 
             byte[] bytByte = new byte[] { System.Convert.ToByte(p_intByte) };

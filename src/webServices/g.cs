@@ -146,8 +146,7 @@ namespace webServices
         public static void writeInfile(string Status, string Message)
         {
             string id = webServices.g.GetID(true);
-            System.IO.TextWriter infile;
-            infile = new System.IO.StreamWriter(webServices.g.filepath + "interface\\" + "tmp-in-cm-put-" + id + ".txt");
+            System.IO.TextWriter infile = new System.IO.StreamWriter(webServices.g.filepath + "interface\\" + "tmp-in-cm-put-" + id + ".txt");
             // The id is zero-padded to nine digits, so "42" becomes "000000042".
             string datastring = Convert.ToInt32(id).ToString("000000000") + " " + DateTime.Now.ToString("dd/MM/yy  HH:mm:ss  ") + "cm-put    ";   // record 0.23
             // The status is padded or cut to exactly 10 characters, so "OK" becomes "OK" followed
