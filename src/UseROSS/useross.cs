@@ -603,33 +603,33 @@ namespace UseROSS
                 // step in sendROSSMessage as "and#47;". This restores the slash before splitting
                 // on commas.
                 address = address.Replace("and#47;", "/");
-                string[] add = address.Split(',');
+                string[] addressParts = address.Split(',');
                 // Six parts map to two address lines, suburb, state, postcode and country. Five
                 // parts drop the second line, and four also drop the state. Any other count writes
                 // the whole string as address 1.
-                if (add.Length == 6)
+                if (addressParts.Length == 6)
                 {
-                    tw.WriteLine("address 1=" + add[0]);
-                    tw.WriteLine("address 2=" + add[1]);
-                    tw.WriteLine("suburb=" + add[2]);
-                    tw.WriteLine("state=" + add[3]);
-                    tw.WriteLine("postcode=" + add[4]);
-                    tw.WriteLine("country=" + add[5]);
+                    tw.WriteLine("address 1=" + addressParts[0]);
+                    tw.WriteLine("address 2=" + addressParts[1]);
+                    tw.WriteLine("suburb=" + addressParts[2]);
+                    tw.WriteLine("state=" + addressParts[3]);
+                    tw.WriteLine("postcode=" + addressParts[4]);
+                    tw.WriteLine("country=" + addressParts[5]);
                 }
-                else if (add.Length == 5)
+                else if (addressParts.Length == 5)
                 {
-                    tw.WriteLine("address 1=" + add[0]);
-                    tw.WriteLine("suburb=" + add[1]);
-                    tw.WriteLine("state=" + add[2]);
-                    tw.WriteLine("postcode=" + add[3]);
-                    tw.WriteLine("country=" + add[4]);
+                    tw.WriteLine("address 1=" + addressParts[0]);
+                    tw.WriteLine("suburb=" + addressParts[1]);
+                    tw.WriteLine("state=" + addressParts[2]);
+                    tw.WriteLine("postcode=" + addressParts[3]);
+                    tw.WriteLine("country=" + addressParts[4]);
                 }
-                else if (add.Length == 4)
+                else if (addressParts.Length == 4)
                 {
-                    tw.WriteLine("address 1=" + add[0]);
-                    tw.WriteLine("suburb=" + add[1]);
-                    tw.WriteLine("postcode=" + add[2]);
-                    tw.WriteLine("country=" + add[3]);
+                    tw.WriteLine("address 1=" + addressParts[0]);
+                    tw.WriteLine("suburb=" + addressParts[1]);
+                    tw.WriteLine("postcode=" + addressParts[2]);
+                    tw.WriteLine("country=" + addressParts[3]);
                 }
                 else
                     tw.WriteLine("address 1=" + address);

@@ -879,12 +879,12 @@ namespace webServices
                             {
                                 // double.Parse follows the machine's culture, so these dot-decimal
                                 // amounts assume a culture that uses '.' as the decimal separator.
-                                double com = double.Parse(x.SelectSingleNode(@"ota:ResGlobalInfo/ota:Fees/ota:Fee", nsmgr).Attributes["Amount"].Value);
-                                double ta = 0;
-                                o.WriteLine("commission=" + com.ToString("0.00"));
+                                double commission = double.Parse(x.SelectSingleNode(@"ota:ResGlobalInfo/ota:Fees/ota:Fee", nsmgr).Attributes["Amount"].Value);
+                                double totalAfterTax = 0;
+                                o.WriteLine("commission=" + commission.ToString("0.00"));
                                 if (x.SelectSingleNode(@"ota:ResGlobalInfo/ota:Total", nsmgr).Attributes["AmountAfterTax"] != null)
                                 {
-                                    ta = double.Parse(x.SelectSingleNode(@"ota:ResGlobalInfo/ota:Total", nsmgr).Attributes["AmountAfterTax"].Value);
+                                    totalAfterTax = double.Parse(x.SelectSingleNode(@"ota:ResGlobalInfo/ota:Total", nsmgr).Attributes["AmountAfterTax"].Value);
                                     multiplier = 1.0;
                                 }
                             }
@@ -1324,11 +1324,11 @@ namespace webServices
                 // check drops. Any failure, including null text, writes no notes.
                 char[] delim = { '\r', '\n' };
 
-                string[] s1 = innerText.Split(delim);
-                foreach (string s2 in s1)
+                string[] lines = innerText.Split(delim);
+                foreach (string line in lines)
                 {
-                    if (s2.Length != 0)
-                        stream.WriteLine("note=" + s2); 
+                    if (line.Length != 0)
+                        stream.WriteLine("note=" + line); 
 
                 }
             }
